@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+
+namespace GrapeCity.Installers.VelteNorCleaner.Operations
+{
+    /// <summary>
+    /// File deletion is best effort: each failure is logged and skipped, and nothing is reported to
+    /// the caller.
+    /// </summary>
+    static class FileOps
+    {
+        internal static void DeleteFiles()
+        {
+            if (MiscOps.GetProductXml() == false)
+                return;
+            foreach (XElement fle in Vars._cDoc.Root.Descendants("File"))
+            {
+                XElement prt = fle.Parent;
+                // Only parents whose base is "PgmData" get a root path. Any other base yields an
+                // empty string, which is not rooted, so those entries are skipped.
+                string purpose = prt.Attribute("base").Value == "PgmData" ? MiscOps.GetProgramDataPath() : "";
+                if (Path.IsPathRooted(purpose))
+                {
+                    // The path is built as the ProgramData root, then the parent's val, then the
+                    // file's val.
+                    string fullPath = Path.Combine(purpose , prt.Attribute("val").Value);
+                    fullPath = Path.Combine(fullPath, fle.Attribute("val").Value);
+                    try
+                    {
+                        if (File.Exists(fullPath))
+                        {
+                            MiscOps.AddToLog("DelFllog", fullPath);
+                            File.Delete(fullPath);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MiscOps.LogException(ex);
+                    }
+                }
+            }
+            //Delete Desktop Shotcuts
+            string shortcutPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop), "VelteNor.lnk");
+            try
+            {
+                if (File.Exists(shortcutPath))
+                {
+                    MiscOps.AddToLog("DelFllog", shortcutPath);
+                    File.Delete(shortcutPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                MiscOps.LogException(ex);
+            }
+            string apishortcutPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop), "VelteNor Web API.lnk");
+            try
+            {
+                if (File.Exists(apishortcutPath))
+                {
+                    MiscOps.AddToLog("DelFllog", apishortcutPath);
+                    File.Delete(apishortcutPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                MiscOps.LogException(ex);
+            }
+        }
+
+        /// <summary>
+        /// Sets the last write time of an existing file to the current UTC time. Paths that are not
+        /// rooted are ignored, and errors are only logged.
+        /// </summary>
+        internal static void TouchFile(string flnm)
+        {
+            try
+            {
+                if (Path.IsPathRooted(flnm))
+                {
+                    if (File.Exists(flnm))
+                    {
+                        MiscOps.AddToLog(MiscOps.GetResourceString("Touchinglog"), flnm);
+                        File.SetLastWriteTimeUtc(flnm, DateTime.UtcNow);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MiscOps.LogException(ex);
+            }
+        }
+    }
+}

@@ -140,25 +140,25 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
         /// </summary>
         void UpdateProgressBar()
         {
-            prgrsstext.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
-                                         new Action(() => {
-                                             // Dots are stripped before the comparison so that the
-                                             // blinking dots are not taken for a new message.
-                                             if (Vars._uiMessage.Trim() != prgrsstext.Text.Replace(".", "").Trim())
-                                             {
-                                                 prgrsstext.Text = Vars._uiMessage.Trim();
-                                                 prdprgrsbr.Value = prdprgrsbr.Value + 1;
-                                             }
-                                             else
-                                             {
-                                                 if (prgrsstext.Text.Contains("."))
-                                                     prgrsstext.Text = prgrsstext.Text.Replace(".", "");
-                                                 else
-                                                     prgrsstext.Text = prgrsstext.Text + ".............................";
-                                             }
-                                         }));
             while (Vars._opsCompleted == false)
             {
+                prgrsstext.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
+                                             new Action(() => {
+                                                 // Dots are stripped before the comparison so that the
+                                                 // blinking dots are not taken for a new message.
+                                                 if (Vars._uiMessage.Trim() != prgrsstext.Text.Replace(".", "").Trim())
+                                                 {
+                                                     prgrsstext.Text = Vars._uiMessage.Trim();
+                                                     prdprgrsbr.Value = prdprgrsbr.Value + 1;
+                                                 }
+                                                 else
+                                                 {
+                                                     if (prgrsstext.Text.Contains("."))
+                                                         prgrsstext.Text = prgrsstext.Text.Replace(".", "");
+                                                     else
+                                                         prgrsstext.Text = prgrsstext.Text + ".............................";
+                                                 }
+                                             }));
                 Thread.Sleep(1000);
                 try
                 {
@@ -171,9 +171,6 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
                 {
                     //do nothing
                 }
-                // The method calls itself inside the loop, so the call stack grows by one frame
-                // every second until the loop ends.
-                UpdateProgressBar();
             }
             return;
         }

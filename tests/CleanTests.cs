@@ -34,7 +34,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Tests
             Directory.Delete(_root, true);
             Registry.LocalMachine.DeleteSubKeyTree(VsKey, false);
             foreach (XElement reg in _products.Root.Descendants("Reg"))
-                (reg.Attribute("hive").Value == "HKCU" ? Registry.CurrentUser : Registry.LocalMachine).DeleteSubKeyTree(reg.Attribute("key").Value, false);
+                Hive(reg).DeleteSubKeyTree(reg.Attribute("key").Value, false);
             foreach (XElement msi in _products.Root.Descendants("Msi"))
                 Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + msi.Attribute("code").Value, false);
         }
@@ -70,7 +70,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Tests
             Process.Start("chmod", "+x " + Path.Combine(_root, "bin", "msiexec.exe")).WaitForExit();
 
             foreach (XElement reg in _products.Root.Descendants("Reg"))
-                (reg.Attribute("hive").Value == "HKCU" ? Registry.CurrentUser : Registry.LocalMachine).CreateSubKey(reg.Attribute("key").Value + @"\Settings").Close();
+                Hive(reg).CreateSubKey(reg.Attribute("key").Value + @"\Settings").Close();
             string msiKey = UninstallKey + _products.Root.Descendants("Msi").First().Attribute("code").Value;
             Registry.LocalMachine.CreateSubKey(msiKey).Close();
             using (RegistryKey vs = Registry.LocalMachine.CreateSubKey(VsKey))
@@ -104,7 +104,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Tests
             Assert.True(Directory.Exists(Path.Combine(sdks, "Other.Sdk")));
             Assert.DoesNotContain(dataFiles, File.Exists);
             foreach (XElement reg in _products.Root.Descendants("Reg"))
-                Assert.Null((reg.Attribute("hive").Value == "HKCU" ? Registry.CurrentUser : Registry.LocalMachine).OpenSubKey(reg.Attribute("key").Value));
+                Assert.Null(Hive(reg).OpenSubKey(reg.Attribute("key").Value));
             Assert.Null(Registry.LocalMachine.OpenSubKey(msiKey));
             Assert.Equal("other.controls, version=1.0.0.0", Assert.Single(Registry.LocalMachine.OpenSubKey(toolbox).GetSubKeyNames()), true);
             Assert.True(File.GetLastWriteTimeUtc(changed) > DateTime.UtcNow.AddHours(-1));
@@ -116,6 +116,11 @@ namespace GrapeCity.Installers.VelteNorCleaner.Tests
         {
             Vars._xtractFolder = Path.Combine(_root, "temp");
             Assert.False(GacOps.UnGacFiles());
+        }
+
+        private static RegistryKey Hive(XElement reg)
+        {
+            return reg.Attribute("hive").Value == "HKCU" ? Registry.CurrentUser : Registry.LocalMachine;
         }
 
         private static void WriteStandIn(string path)

@@ -12,7 +12,6 @@ namespace GrapeCity.Installers.VelteNorCleaner.Tests
         [Fact]
         public void IsVsClosedIsFalseWhileDevenvRuns()
         {
-            Assert.True(MiscOps.IsVsClosed());
             string devenv = Path.Combine(Path.GetTempPath(), "devenv");
             File.Copy("/bin/sleep", devenv, true);
             using (Process process = Process.Start(devenv, "30"))

@@ -112,6 +112,27 @@ namespace GrapeCity.Installers.VelteNorCleaner.Tests
         }
 
         [Fact]
+        public void DeleteC1FoldersGoesOnPastAFolderThatCannotBeDeletedAndFails()
+        {
+            // An immutable folder stands in for one that Windows keeps locked.
+            string locked = Path.Combine(_root, "ProgramFiles(x86)", "Common Files", "VelteNor Icons");
+            string next = Path.Combine(_root, "ProgramFiles(x86)", "Common Files", "VelteNor Shared");
+            Directory.CreateDirectory(locked);
+            Directory.CreateDirectory(next);
+            File.WriteAllText(Path.Combine(next, "VelteNor.dll"), "");
+            Process.Start("chattr", "+i \"" + locked + "\"").WaitForExit();
+            try
+            {
+                Assert.False(DirectoryOps.DeleteC1Folders());
+                Assert.False(Directory.Exists(next));
+            }
+            finally
+            {
+                Process.Start("chattr", "-i \"" + locked + "\"").WaitForExit();
+            }
+        }
+
+        [Fact]
         public void UnGacFilesFailsWithoutGacutil()
         {
             Vars._xtractFolder = Path.Combine(_root, "temp");

@@ -128,6 +128,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
         {
             // init
             bool cancelDeletion = false;
+            bool allDeleted = true;
             Vars._renamedFilesAndFolders = new XDocument();
             XElement root = new XElement("C1Cleaner");
             root.Add(new XElement("Files"));
@@ -213,15 +214,23 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                     }
                 }
 
-                // delete the folder itself
-                Directory.Delete(dir, true);
+                // delete the folder itself; one that can't be deleted fails the step after the others are deleted
+                try
+                {
+                    Directory.Delete(dir, true);
+                }
+                catch (Exception ex)
+                {
+                    MiscOps.LogException(ex);
+                    allDeleted = false;
+                }
             }
 
             // complete
             MiscOps.AddToLog("DelFldrlog", "");   // delete folder
-            MiscOps.AddToLog("Resultlog", "Truelog");    // operation successful
+            MiscOps.AddToLog("Resultlog", allDeleted ? "Truelog" : "Falselog");    // operation result
 
-            return true;
+            return allDeleted;
         }
 
         /// <summary>
@@ -447,7 +456,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
         }
 
         /// <summary>
-        /// Creates a directory if it doesn't exist with full control access for all users
+        /// Creates a directory if it doesn't exist with full control access for administrators
         /// </summary>
         /// <param name="dir">Directory to be created if it doesn't exist.</param>
         /// <returns>true if the directory is successfully created, false otherwise</returns>
@@ -465,11 +474,11 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                 // create directory
                 Directory.CreateDirectory(dir);
 
-                // full access to all users
+                // full access to administrators
                 DirectoryInfo info = new DirectoryInfo(dir);
                 DirectorySecurity security = info.GetAccessControl();
-                SecurityIdentifier everyoneId = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                security.AddAccessRule(new FileSystemAccessRule(everyoneId,
+                SecurityIdentifier adminsId = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
+                security.AddAccessRule(new FileSystemAccessRule(adminsId,
                         FileSystemRights.FullControl,
                         InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly,
                         AccessControlType.Allow));

@@ -41,10 +41,11 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                         // copying.
                         ramStream.Position = 0;
                     }
+                    FileStream ofsm = null;
                     try
                     {
                         File.Delete(fullname);
-                        FileStream ofsm = new FileStream(fullname, FileMode.Create);
+                        ofsm = new FileStream(fullname, FileMode.Create);
                         int return_value;
                         byte[] buffer = new byte[8192];
                         do
@@ -66,6 +67,8 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                     }
                     catch (Exception ex)
                     {
+                        if (ofsm != null)
+                            ofsm.Close();
                         MiscOps.AddToLog("Resultlog", "Falselog");
                         MiscOps.LogException(ex);
                         ramStream = null;

@@ -59,7 +59,6 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                         {
                             ofsm.Close();
                             ofsm = null;
-                            ramStream = null;
                             MiscOps.AddToLog("Resultlog", "Truelog");
                             return true;
                         }
@@ -71,7 +70,6 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                             ofsm.Close();
                         MiscOps.AddToLog("Resultlog", "Falselog");
                         MiscOps.LogException(ex);
-                        ramStream = null;
                         return false;
                     }
                 }
@@ -80,6 +78,10 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                     MiscOps.AddToLog("Resultlog", "Falselog");
                     MiscOps.LogException(ex);
                     return false;
+                }
+                finally
+                {
+                    ramStream.Close();
                 }
             }
             MiscOps.AddToLog("Resultlog", "Falselog");

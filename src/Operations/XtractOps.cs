@@ -14,9 +14,9 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
         private static bool ExtractResourceByName(string dirName, string resourceName, string outResourceName="")
         {
             MiscOps.AddToLog("ExtractingResourceLog", resourceName);
-            Stream ramStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+            Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
             string fullname = string.IsNullOrEmpty(outResourceName)?Path.Combine(dirName, resourceName) : Path.Combine(dirName, outResourceName);
-            if (ramStream != null)
+            if (resourceStream != null)
             {
                 try
                 {
@@ -24,14 +24,14 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                     // avoids rewriting a tool that may be in use.
                     if (File.Exists(fullname))
                     {
-                        byte[] existBys = File.ReadAllBytes(fullname);
-                        byte[] bysData = new Byte[ramStream.Length];
-                        ramStream.Read(bysData, 0, bysData.Length);
-                        using (SHA1CryptoServiceProvider sh1csp = new SHA1CryptoServiceProvider())
+                        byte[] existingBytes = File.ReadAllBytes(fullname);
+                        byte[] resourceBytes = new Byte[resourceStream.Length];
+                        resourceStream.Read(resourceBytes, 0, resourceBytes.Length);
+                        using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
                         {
-                            string authHash2 = BitConverter.ToString(sh1csp.ComputeHash(existBys)).Replace("-", string.Empty);
-                            string authHash1 = BitConverter.ToString(sh1csp.ComputeHash(bysData)).Replace("-", string.Empty);
-                            if (authHash1 == authHash2)
+                            string existingHash = BitConverter.ToString(sha1.ComputeHash(existingBytes)).Replace("-", string.Empty);
+                            string resourceHash = BitConverter.ToString(sha1.ComputeHash(resourceBytes)).Replace("-", string.Empty);
+                            if (resourceHash == existingHash)
                             {
                                 MiscOps.AddToLog("FileExistLog", fullname);
                                 return true;
@@ -39,26 +39,26 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                         }
                         // The stream was read to its end for hashing, so it is rewound before
                         // copying.
-                        ramStream.Position = 0;
+                        resourceStream.Position = 0;
                     }
-                    FileStream ofsm = null;
+                    FileStream outStream = null;
                     try
                     {
                         File.Delete(fullname);
-                        ofsm = new FileStream(fullname, FileMode.Create);
-                        int return_value;
+                        outStream = new FileStream(fullname, FileMode.Create);
+                        int bytesRead;
                         byte[] buffer = new byte[8192];
                         do
                         {
-                            return_value = ramStream.Read(buffer, 0, buffer.Length);
-                            if (return_value > 0)
-                                ofsm.Write(buffer, 0, return_value);
-                        } while (return_value == buffer.Length);
+                            bytesRead = resourceStream.Read(buffer, 0, buffer.Length);
+                            if (bytesRead > 0)
+                                outStream.Write(buffer, 0, bytesRead);
+                        } while (bytesRead == buffer.Length);
 
-                        if (ofsm != null)
+                        if (outStream != null)
                         {
-                            ofsm.Close();
-                            ofsm = null;
+                            outStream.Close();
+                            outStream = null;
                             MiscOps.AddToLog("Resultlog", "Truelog");
                             return true;
                         }
@@ -66,8 +66,8 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                     }
                     catch (Exception ex)
                     {
-                        if (ofsm != null)
-                            ofsm.Close();
+                        if (outStream != null)
+                            outStream.Close();
                         MiscOps.AddToLog("Resultlog", "Falselog");
                         MiscOps.LogException(ex);
                         return false;
@@ -81,7 +81,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                 }
                 finally
                 {
-                    ramStream.Close();
+                    resourceStream.Close();
                 }
             }
             MiscOps.AddToLog("Resultlog", "Falselog");

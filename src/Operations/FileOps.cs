@@ -14,18 +14,18 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
         {
             if (MiscOps.GetProductXml() == false)
                 return;
-            foreach (XElement fle in Vars._cDoc.Root.Descendants("File"))
+            foreach (XElement file in Vars._cDoc.Root.Descendants("File"))
             {
-                XElement prt = fle.Parent;
+                XElement parent = file.Parent;
                 // Only parents whose base is "PgmData" get a root path. Any other base yields an
                 // empty string, which is not rooted, so those entries are skipped.
-                string purpose = prt.Attribute("base").Value == "PgmData" ? MiscOps.GetProgramDataPath() : "";
-                if (Path.IsPathRooted(purpose))
+                string basePath = parent.Attribute("base").Value == "PgmData" ? MiscOps.GetProgramDataPath() : "";
+                if (Path.IsPathRooted(basePath))
                 {
                     // The path is built as the ProgramData root, then the parent's val, then the
                     // file's val.
-                    string fullPath = Path.Combine(purpose , prt.Attribute("val").Value);
-                    fullPath = Path.Combine(fullPath, fle.Attribute("val").Value);
+                    string fullPath = Path.Combine(basePath, parent.Attribute("val").Value);
+                    fullPath = Path.Combine(fullPath, file.Attribute("val").Value);
                     try
                     {
                         if (File.Exists(fullPath))
@@ -73,16 +73,16 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
         /// Sets the last write time of an existing file to the current UTC time. Paths that are not
         /// rooted are ignored, and errors are only logged.
         /// </summary>
-        internal static void TouchFile(string flnm)
+        internal static void TouchFile(string fileName)
         {
             try
             {
-                if (Path.IsPathRooted(flnm))
+                if (Path.IsPathRooted(fileName))
                 {
-                    if (File.Exists(flnm))
+                    if (File.Exists(fileName))
                     {
-                        MiscOps.AddToLog(MiscOps.GetResourceString("Touchinglog"), flnm);
-                        File.SetLastWriteTimeUtc(flnm, DateTime.UtcNow);
+                        MiscOps.AddToLog(MiscOps.GetResourceString("Touchinglog"), fileName);
+                        File.SetLastWriteTimeUtc(fileName, DateTime.UtcNow);
                     }
                 }
             }

@@ -18,8 +18,8 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
     /// </summary>
     public partial class CleanPage : Page
     {
-        Thread _dlthred;
-        Thread _updtprgthrd;
+        Thread _cleanThread;
+        Thread _progressThread;
         Thread _revThread;
         bool _cancelClicked;
         public CleanPage()
@@ -32,10 +32,10 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
         {
             // Cleaning and progress updating run on two background threads so that the UI thread
             // stays free to repaint and to take the cancel click.
-            _dlthred = new Thread(CleanC1);
-            _dlthred.Start();
-            _updtprgthrd = new Thread(UpdateProgressBar);
-            _updtprgthrd.Start();
+            _cleanThread = new Thread(CleanC1);
+            _cleanThread.Start();
+            _progressThread = new Thread(UpdateProgressBar);
+            _progressThread.Start();
         }
 
         /// <summary>
@@ -117,11 +117,11 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
 
         private void NavigateToFinish(string clnMsg)
         {
-            // _revThread is null unless cancel was clicked, and _dlthred is set to null after an
+            // _revThread is null unless cancel was clicked, and _cleanThread is set to null after an
             // abort, so the list can hold nulls.
             List<Thread> opsThreads = new List<Thread>();
-            opsThreads.Add(_dlthred);
-            opsThreads.Add(_updtprgthrd);
+            opsThreads.Add(_cleanThread);
+            opsThreads.Add(_progressThread);
             opsThreads.Add(_revThread);
             // Navigation must happen on the UI thread; this method is called from worker threads.
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
@@ -178,11 +178,11 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             // Only the first click takes effect; a second click would call Abort on the null
-            // _dlthred.
+            // _cleanThread.
             if(!_cancelClicked)
             {
-                _dlthred.Abort();
-                _dlthred = null;
+                _cleanThread.Abort();
+                _cleanThread = null;
                 _revThread = new Thread(RevertFolders);
                 _revThread.Start();
             }

@@ -6,10 +6,10 @@ namespace GrapeCity.Installers.VelteNorCleaner {
     /// _uiMessage drives the progress text, and _opsCompleted ends the progress loop.
     /// </summary>
     internal static class Vars {
-        internal static bool? ISMC64BIT { get; set; }
+        internal static bool? Is64BitMachine { get; set; }
         internal static string _uiMessage = "";
         internal static bool _opsCompleted = false;
-        internal static XDocument _cDoc = null;
+        internal static XDocument _productsDoc = null;
         internal static string _logTxt = "";
         internal static XDocument _renamedFilesAndFolders = new XDocument();
         internal static string _xtractFolder = "";

@@ -14,7 +14,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
         {
             if (MiscOps.GetProductXml() == false)
                 return;
-            foreach (XElement file in Vars._cDoc.Root.Descendants("File"))
+            foreach (XElement file in Vars._productsDoc.Root.Descendants("File"))
             {
                 XElement parent = file.Parent;
                 // Only parents whose base is "PgmData" get a root path. Any other base yields an

@@ -15,9 +15,9 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                 return false;
             // When the product list has no GacDll entries, this counts as success and gacutil is
             // never run.
-            if (!Vars._cDoc.Root.Descendants("GacDll").Any())
+            if (!Vars._productsDoc.Root.Descendants("GacDll").Any())
                 return true;
-            foreach(XElement gacdll in Vars._cDoc.Root.Descendants("GacDll"))
+            foreach(XElement gacdll in Vars._productsDoc.Root.Descendants("GacDll"))
             {
                 string fileName = gacdll.Attribute("nm").Value;
                 MiscOps.AddToLog("Ungacingfllog", fileName);

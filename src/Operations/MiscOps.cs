@@ -44,14 +44,14 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
         }
 
         /// <summary>
-        /// Loads the product list (Products.xml) once into Vars._cDoc
+        /// Loads the product list (Products.xml) once into Vars._productsDoc
         /// </summary>
         /// <returns>true if the product list is loaded, false otherwise</returns>
         internal static bool GetProductXml()
         {
-            if (Vars._cDoc == null)
-                Vars._cDoc = LoadXmlResource("Products.xml");
-            return Vars._cDoc != null;
+            if (Vars._productsDoc == null)
+                Vars._productsDoc = LoadXmlResource("Products.xml");
+            return Vars._productsDoc != null;
         }
 
         private static XDocument LoadXmlResource(string name)
@@ -75,9 +75,9 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
         /// </summary>
         internal static string GetPgmFiles()
         {
-            if (Vars.ISMC64BIT == null)
-                Vars.ISMC64BIT = Environment.Is64BitOperatingSystem;
-            return Environment.GetEnvironmentVariable(Vars.ISMC64BIT == true ? "ProgramFiles(x86)" : "ProgramFiles");
+            if (Vars.Is64BitMachine == null)
+                Vars.Is64BitMachine = Environment.Is64BitOperatingSystem;
+            return Environment.GetEnvironmentVariable(Vars.Is64BitMachine == true ? "ProgramFiles(x86)" : "ProgramFiles");
         }
 
         internal static string GetProgramDataPath()
@@ -168,7 +168,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                 return false;
             try
             {
-                foreach (XElement msi in Vars._cDoc.Root.Descendants("Msi"))
+                foreach (XElement msi in Vars._productsDoc.Root.Descendants("Msi"))
                 {
                     string code = msi.Attribute("code").Value;
                     using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + code))

@@ -72,7 +72,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                 return false;
             try
             {
-                foreach (XElement reg in Vars._cDoc.Root.Descendants("Reg"))
+                foreach (XElement reg in Vars._productsDoc.Root.Descendants("Reg"))
                 {
                     RegistryKey hive = reg.Attribute("hive").Value == "HKCU" ? Registry.CurrentUser : Registry.LocalMachine;
                     MiscOps.AddToLog("DelReglog", hive.Name + "\\" + reg.Attribute("key").Value);
@@ -105,7 +105,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                             continue;
                         foreach (string name in key.GetSubKeyNames())
                         {
-                            if (Vars._cDoc.Root.Descendants("GacDll").Any(dll => name.StartsWith(dll.Attribute("nm").Value + ",", StringComparison.OrdinalIgnoreCase)))
+                            if (Vars._productsDoc.Root.Descendants("GacDll").Any(dll => name.StartsWith(dll.Attribute("nm").Value + ",", StringComparison.OrdinalIgnoreCase)))
                             {
                                 MiscOps.AddToLog("DelReglog", key.Name + "\\" + name);
                                 key.DeleteSubKeyTree(name);

@@ -272,8 +272,6 @@ namespace GrapeCity.Installers.VelteNorCleaner.Operations
                     return;
                 }
             }
-
-            return;
         }
 
         /// <summary>

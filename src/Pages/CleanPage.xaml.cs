@@ -172,7 +172,6 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
                     //do nothing
                 }
             }
-            return;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)

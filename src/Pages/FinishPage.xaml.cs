@@ -17,7 +17,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
         {
             InitializeComponent();
         }
-        public FinishPage(string message, List<System.Threading.Thread> opsThreads)
+        public FinishPage(string message, List<Thread> opsThreads)
         {
             InitializeComponent();
             this.RsltTxtBlk.Text = message;

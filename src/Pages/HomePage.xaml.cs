@@ -33,7 +33,6 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
             }
             MessageWindow mw = new MessageWindow(MiscOps.GetResourceString("Error"), MiscOps.GetResourceString("VSOpen"), MessageBoxButton.OK, true);
             mw.ShowDialog();
-            return;
         }
     }
 }

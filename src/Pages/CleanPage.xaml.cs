@@ -115,7 +115,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
             NavigateToFinish(MiscOps.GetResourceString("CleanSuccess"));
         }
 
-        private void NavigateToFinish(string clnMsg)
+        private void NavigateToFinish(string message)
         {
             // _revThread is null unless cancel was clicked, and _cleanThread is set to null after an
             // abort, so the list can hold nulls.
@@ -127,7 +127,7 @@ namespace GrapeCity.Installers.VelteNorCleaner.Pages
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
                                       new Action(() =>
                                       {
-                                          FinishPage finishPage = new FinishPage(clnMsg, opsThreads);
+                                          FinishPage finishPage = new FinishPage(message, opsThreads);
                                           this.NavigationService.Navigate(finishPage);
                                       })
                                       );
